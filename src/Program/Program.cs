@@ -121,7 +121,7 @@ namespace caltarix
             try
             {
 
-                OleDbConnection conn = new OleDbConnection("Provider=sqloledb;Network Library=DBMSSOCN;Data Source=192.168.7.24,5070; Initial Catalog=Subscription;User ID=<db-user>;Password=<db-password>");
+                OleDbConnection conn = new OleDbConnection(System.Configuration.ConfigurationManager.ConnectionStrings["Subscription"].ConnectionString);
                 OleDbCommand cmd = new OleDbCommand(SQL, conn);
                 if (parameters != null)
                 {
