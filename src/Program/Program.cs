@@ -110,6 +110,7 @@ namespace caltarix
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                writeError(ex.Message);
             }
 
             Console.ReadLine();

@@ -77,5 +77,18 @@ namespace caltarix.Tests
             Assert.Equal("", Run("0712345678", "22555", "id:1234", "stat:DELIVRD"));
             Assert.Equal("", Run("0712345678", "22555"));
         }
+
+        [Fact]
+        public void FailureIsPrintedAndAppendedToTheDaysLog()
+        {
+            string message = "Index was outside the bounds of the array.";
+
+            Assert.Equal(message + Environment.NewLine, Run("0712345678"));
+            Assert.Equal(message + Environment.NewLine, Run("0712345678"));
+
+            string[] lines = File.ReadAllLines(Path.Combine(folder, "C:\\wasp\\" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
+            Assert.Equal(2, lines.Length);
+            Assert.All(lines, line => Assert.EndsWith("-" + message, line));
+        }
     }
 }
