@@ -32,7 +32,7 @@ namespace caltarix
                     }
 
                     string message = "";
-                    if (args.Length >= 3) { message = args[2].Trim().ToLowerInvariant(); } else { message = ""; }
+                    if (args.Length >= 3) { message = args[2].Trim().ToLowerInvariant(); }
 
                     string pattern = "id:";
 
@@ -70,7 +70,7 @@ namespace caltarix
                                 int nWords = words.Length;
                                 for (int j = 0; j < nWords; j++)
                                 {
-                                    str = words[j].ToString();
+                                    str = words[j];
                                     if (str.All(char.IsDigit))
                                     {
                                         serialNo = str;
@@ -196,7 +196,7 @@ namespace caltarix
         {
 
             string dt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            string Insertintodb = executedb("insert into SerialsLog_Taltanex (TransactionDate, Sender, Message, ID) values (?, ?, ?, ?)", dt, recipient.Trim(), message, shortcode.Replace("+", "").Trim());
+            executedb("insert into SerialsLog_Taltanex (TransactionDate, Sender, Message, ID) values (?, ?, ?, ?)", dt, recipient.Trim(), message, shortcode.Replace("+", "").Trim());
 
             Console.WriteLine("{SMS:TEXT}{}{" + shortcode.Trim() + "}{" + recipient.Trim() + "}{" + message + "}");
 
