@@ -86,8 +86,8 @@ namespace caltarix
                                 {
 
                                     string SQL = "select * from serials where BarCodes like ?";
-                                    string o = executedb(SQL, "%" + serialNo + "%");
-                                    if (o.Trim().Equals("error") || o.Trim().Equals(""))
+                                    string result = executedb(SQL, "%" + serialNo + "%");
+                                    if (result.Trim().Equals("error") || result.Trim().Equals(""))
                                     {
                                         sendmessage(shortcode, recipient, "Sorry " + name + ", the submitted details are invalid. Kindly check the number on the barcode and try again.", "1");
                                     }
@@ -202,7 +202,7 @@ namespace caltarix
 
         }
 
-        public static int createFileX()
+        public static int createLogFile()
         {
             int msg = 0;
             string dt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -255,7 +255,7 @@ namespace caltarix
             else
             {
 
-                createFileX();
+                createLogFile();
                 TextWriter tw = new StreamWriter(logFile, true);
                 tw.WriteLine(dt + "-" + errMsg);
                 tw.Close();
